@@ -62,15 +62,7 @@ namespace AppServerBridge
             catch (System.TimeoutException eTime)
             {
                 InicializaServer();
-                oResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref  OwnerData);
-                if (oResult == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return oResult;
-                }
+                throw new System.Runtime.InteropServices.COMException(eTime.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -487,10 +479,7 @@ namespace AppServerBridge
             catch (System.TimeoutException eTime)
             {
                 InicializaServer();
-                vnPar   = (object[])pDataIN;
-                vnValue = com.EjecutarSQL(vnPar, out vnParOut, out pStError);
-                pDataOUT = vnParOut;
-                return vnValue;
+                throw new System.Runtime.InteropServices.COMException(eTime.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

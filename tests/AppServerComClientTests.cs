@@ -73,6 +73,21 @@ namespace AppServerBridge.Tests
         }
 
         [Fact]
+        public void AS_ApplyUpdates_that_times_out_is_not_applied_again()
+        {
+            using (AppServerComClient client = LoggedIn(server, "ana"))
+            {
+                object ownerData = null;
+                object parameters = DBNull.Value;
+                int errorCount;
+                int recsOut;
+                LateAnswers.Put(client);
+                Assert.Throws<COMException>(() => client.AS_ApplyUpdates("timeout", new object[] { "1", "Ana" }, 0, out errorCount, ref ownerData));
+                Assert.Equal(new object[] { new object[] { "1", "Ana" } }, client.AS_GetRecords("timeout", -1, out recsOut, 0, null, ref parameters, ref ownerData));
+            }
+        }
+
+        [Fact]
         public void AS_GetRecords_fetches_the_applied_rows_and_honours_Count()
         {
             using (AppServerComClient client = LoggedIn(server, "ana"))
@@ -233,6 +248,19 @@ namespace AppServerBridge.Tests
                 Assert.Equal(0, client.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
                 Assert.Equal(new object[] { "select 1" }, dataOut);
                 Assert.Equal("", error);
+            }
+        }
+
+        [Fact]
+        public void EjecutarSQL_that_times_out_is_not_executed_again()
+        {
+            using (AppServerComClient client = LoggedIn(server, "ana"))
+            {
+                object dataOut;
+                string error;
+                LateAnswers.Put(client);
+                Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "insert 2" }, out dataOut, out error));
+                server.WaitFor("EjecutarSQL user=ana [\"insert 2\"]");
             }
         }
 
