@@ -17,8 +17,8 @@ namespace AppServerBridge
         private Object g_data_in;
         private Object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         public AppServerComClient()
         {
@@ -516,18 +516,18 @@ namespace AppServerBridge
         }
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA,  g_valueB);
+            Set_Appserver(g_host,  g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out  g_Txterror) == 1)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
             }
 
         }
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
+            g_host = host;
+            g_port = port;
+            com = new ServiceWrapper<IAppServerService>(host, port).Channel;
 
         }
         private void OnChannelFaulted(object sender, EventArgs e)

@@ -7,7 +7,7 @@ namespace AppServerBridge
     [ComVisible(true), Guid("C8E8A33B-DF09-4CAB-8F7B-14BC2F1504AC")]
     public interface IAppServerCom
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out  object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
