@@ -406,9 +406,7 @@ namespace AppServerBridge
             try
             {
                 object[] vnPar = (object[])pDataIN;
-                int vnValue;
-                vnValue = com.GenerarRMT(vnPar);
-                return vnValue;
+                return com.GenerarRMT(vnPar);
             }
             catch (FaultException ex)
             {

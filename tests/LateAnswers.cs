@@ -13,7 +13,7 @@ namespace AppServerBridge.Tests
         public static void Put(AppServerComClient client)
         {
             FieldInfo com = typeof(AppServerComClient).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance);
-            LateAnswers late = (LateAnswers)(object)Create<IAppServerService, LateAnswers>();
+            LateAnswers late = (LateAnswers)Create<IAppServerService, LateAnswers>();
             late.server = (IAppServerService)com.GetValue(client);
             com.SetValue(client, late);
         }
